@@ -70,7 +70,9 @@ namespace DataAccess
                 }
             }
         }
-        #endregion INDEXER
+        #endregion
+
+        #region INDEXER
         public Database this[string name]
         {
             // Reads take no lock. A name that is missing, or whose entry is not a Database, yields
@@ -84,6 +86,7 @@ namespace DataAccess
                 }
             }
         }
+        #endregion
         #region METODO PARA SETEAR LA DEFAULT DATABASE
         /// <summary>
         /// Establece los valores alos que la propiedad DbAccess.Default apuntara
