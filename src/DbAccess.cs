@@ -195,7 +195,7 @@ namespace DataAccess
         }
         #endregion
 
-        #region IMPLEMENTACION DEL REENLACE DEL OBJETO DinamicObject
+        #region IMPLEMENTACION DEL REENLACE DEL OBJETO DynamicObject
         public override bool TryGetMember(GetMemberBinder binder, out object result)
         {
             if (binder == null)
